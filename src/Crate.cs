@@ -1,0 +1,5 @@
+using UnityEngine;
+using UnityEngine.Networking;
+
+public class Crate : NetworkBehaviour {
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.UI; 
+
+
+public class CrateInventory : MonoBehaviour {
+}
