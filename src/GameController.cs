@@ -22,6 +22,7 @@ public class GameController : NetworkBehaviour {
 
 	public override void OnStartServer () {
 		StartCoroutine (spawnZombies ());
+		StartCoroutine (spawnCrates ());
 	}
 
 	IEnumerator spawnZombies () {

@@ -11,6 +11,7 @@ public class Storage : NetworkBehaviour
     public int[] items;
 
     Transform storagePanel;
+    PlayerInventory player;
 
     // Use this for initialization
     void Start()
@@ -48,7 +49,9 @@ public class Storage : NetworkBehaviour
     {
         if (other.tag == "Player")
         {
+            player = other.GetComponent<PlayerInventory>();
             storagePanel.gameObject.SetActive(true);
+            resetInventoryDisplay();
         }
     }
 
@@ -56,6 +59,7 @@ public class Storage : NetworkBehaviour
     {
         if (other.tag == "Player")
         {
+            player = null;
             storagePanel.gameObject.SetActive(false);
         }
     }
@@ -63,6 +67,11 @@ public class Storage : NetworkBehaviour
     [Command]
     public void CmdMoveItemFromStorageToInventory(int storageSlot)
     {
+        if (player != null && items[storageSlot] != -1)
+        {
+            player.CmdRecieveItem(items[storageSlot]);
+            deleteItem(storageSlot);
+        }
     }
 
     public void resetInventoryDisplay()
@@ -124,7 +133,7 @@ public class Storage : NetworkBehaviour
     [ClientRpc]
     public void RpcSyncStorageItems(int[] itemIDs)
     {
-        if (isLocalPlayer)
+        if (isClient)
         {
             for (int i = 0; i < itemIDs.Length; i++)
             {
