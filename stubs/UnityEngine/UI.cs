@@ -6,40 +6,40 @@ using System.Linq;
 
 namespace UnityEngine.UI
 {
-    public class Image : MonoBehaviour
-    {
-        public Sprite sprite;
-        public Color color = Color.white;
-    }
+	public class Image : MonoBehaviour
+	{
+		public Sprite sprite;
+		public Color color = Color.white;
+	}
 }
 
 namespace UnityEngine.EventSystems
 {
-    public class BaseEventData { }
+	public class BaseEventData { }
 
-    public enum EventTriggerType { PointerClick }
+	public enum EventTriggerType { PointerClick }
 
-    public class EventTrigger : MonoBehaviour
-    {
-        public List<Entry> triggers = new List<Entry>();
+	public class EventTrigger : MonoBehaviour
+	{
+		public List<Entry> triggers = new List<Entry>();
 
-        public class Entry
-        {
-            public EventTriggerType eventID;
-            public TriggerEvent callback = new TriggerEvent();
-        }
+		public class Entry
+		{
+			public EventTriggerType eventID;
+			public TriggerEvent callback = new TriggerEvent();
+		}
 
-        public class TriggerEvent
-        {
-            readonly List<Action<BaseEventData>> listeners = new List<Action<BaseEventData>>();
-            public void AddListener(Action<BaseEventData> call) => listeners.Add(call);
-            public void Invoke(BaseEventData data) => listeners.ToList().ForEach(call => call(data));
-        }
+		public class TriggerEvent
+		{
+			readonly List<Action<BaseEventData>> listeners = new List<Action<BaseEventData>>();
+			public void AddListener(Action<BaseEventData> call) => listeners.Add(call);
+			public void Invoke(BaseEventData data) => listeners.ToList().ForEach(call => call(data));
+		}
 
-        public void OnPointerClick(BaseEventData data)
-        {
-            foreach (Entry entry in triggers.Where(e => e.eventID == EventTriggerType.PointerClick).ToList())
-                entry.callback.Invoke(data);
-        }
-    }
+		public void OnPointerClick(BaseEventData data)
+		{
+			foreach (Entry entry in triggers.Where(e => e.eventID == EventTriggerType.PointerClick).ToList())
+				entry.callback.Invoke(data);
+		}
+	}
 }
