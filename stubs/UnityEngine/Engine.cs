@@ -131,7 +131,7 @@ namespace UnityEngine
 				if (to is Component && !(to is Transform))
 					for (Type t = from.GetType(); t != typeof(Component); t = t.BaseType)
 						foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-							if ((f.Attributes & FieldAttributes.NotSerialized) == 0) f.SetValue(to, Map(f.GetValue(from), map));
+							if (!f.IsDefined(typeof(NonSerializedAttribute))) f.SetValue(to, Map(f.GetValue(from), map));
 			return copy;
 		}
 
