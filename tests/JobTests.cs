@@ -222,9 +222,10 @@ public class JobTests
 		Transform[] crates = Children(Holder("CrateHolder"));
 		Storage storage = crates[0].GetComponent<Storage>();
 		storage.items = new[] { 1, -1, 0, -1, -1 };
+		crates[1].GetComponent<Storage>().items = new[] { 1, -1, 0, -1, -1 };
 		int[][] others = crates.Skip(1).Select(c => c.GetComponent<Storage>().items.ToArray()).ToArray();
 		Vector3 home = Player.transform.position;
-		Player.transform.position = crates[0].position + new Vector3(0, 0.7f);
+		Player.transform.position = crates[1].position + new Vector3(0, 0.7f);
 		Run("run 2");
 		Assert.Contains("StoragePanel open Rifle - Pistol - -", State());
 		Player.transform.position = home;
