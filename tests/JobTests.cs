@@ -32,6 +32,15 @@ public class JobTests
 			t.gameObject.SetActive(false);
 	}
 
+	// Puts the boss (child 0) or the first zombie (child 1) beside the player and wakes it.
+	static GameObject Wake(int child, Vector3 offset)
+	{
+		GameObject enemy = Holder("ZombieHolder").GetChild(child).gameObject;
+		enemy.transform.position = Player.transform.position + offset;
+		enemy.SetActive(true);
+		return enemy;
+	}
+
 	static void Aim(Vector3 at)
 	{
 		Vector3 d = (at - Player.transform.position) * Camera.pixelsPerUnit;
@@ -115,9 +124,7 @@ public class JobTests
 	{
 		Build(5);
 		Run("run 50");
-		GameObject zombie = Holder("ZombieHolder").GetChild(1).gameObject;
-		zombie.transform.position = Player.transform.position + new Vector3(4, 1);
-		zombie.SetActive(true);
+		GameObject zombie = Wake(1, new Vector3(4, 1));
 		PlayerController player = Player.GetComponent<PlayerController>();
 		for (int i = 0; i < 100 && player.health == 100; i++)
 			Run("run 1");
@@ -130,9 +137,7 @@ public class JobTests
 	{
 		Build(6);
 		Run("run 50");
-		GameObject boss = Holder("ZombieHolder").GetChild(0).gameObject;
-		boss.transform.position = Player.transform.position + new Vector3(5, 1);
-		boss.SetActive(true);
+		Wake(0, new Vector3(5, 1));
 		Run("run 2");
 		GameObject[] shots = Live("EnemyProjectile");
 		Assert.Equal(3, shots.Length);
@@ -160,11 +165,9 @@ public class JobTests
 	{
 		Build(9);
 		Run("run 50", "click InventoryPanel 0", "run 1");
-		GameObject zombie = Holder("ZombieHolder").GetChild(1).gameObject;
+		GameObject zombie = Wake(1, new Vector3(4, 0));
 		zombie.GetComponent<ZombieMovement>().speed = 0;
 		zombie.GetComponent<ZombieController>().droppedItemsChance = new[] { 100, 100 };
-		zombie.transform.position = Player.transform.position + new Vector3(4, 0);
-		zombie.SetActive(true);
 		Aim(zombie.transform.position);
 		Run("button 1", "run 30");
 		Assert.Equal(3, AudioSource.played["PistolShot"]);
