@@ -38,6 +38,7 @@ public class PlayerMovement : NetworkBehaviour
         }
 
         RaycastHit2D[] groundDetection = Physics2D.RaycastAll(transform.position + Vector3.down / 2f, Vector2.down, 0.05f);
+        grounded = false;
         for (int i = 0; i < groundDetection.Length; i++)
         {
             if (groundDetection[i].transform.gameObject != this.gameObject)

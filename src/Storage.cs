@@ -26,7 +26,7 @@ public class Storage : NetworkBehaviour
 
             EventTrigger.Entry entry = new EventTrigger.Entry();
             entry.eventID = EventTriggerType.PointerClick;
-            entry.callback.AddListener((eventData) => { CmdMoveItemFromStorageToInventory(copy); });
+            entry.callback.AddListener((eventData) => { if (player != null) CmdMoveItemFromStorageToInventory(copy); });
 
             storageSlots[i].GetComponent<EventTrigger>().triggers.Add(entry);
         }
@@ -47,7 +47,7 @@ public class Storage : NetworkBehaviour
 
     void OnTriggerEnter2D(Collider2D other)
     {
-        if (other.tag == "Player")
+        if (other.tag == "Player" && other.GetComponent<PlayerInventory>().isLocalPlayer)
         {
             player = other.GetComponent<PlayerInventory>();
             storagePanel.gameObject.SetActive(true);
@@ -57,7 +57,7 @@ public class Storage : NetworkBehaviour
 
     void OnTriggerExit2D(Collider2D other)
     {
-        if (other.tag == "Player")
+        if (other.tag == "Player" && other.GetComponent<PlayerInventory>().isLocalPlayer)
         {
             player = null;
             storagePanel.gameObject.SetActive(false);
@@ -76,6 +76,8 @@ public class Storage : NetworkBehaviour
 
     public void resetInventoryDisplay()
     {
+        if (player == null)
+            return;
         for (int i = 0; i < storageSlots.Length; i++)
         {
             if (items[i] >= 0 && items[i] < allUsableItems.Length)

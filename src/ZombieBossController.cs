@@ -81,7 +81,7 @@ public class ZombieBossController : NetworkBehaviour {
 	
 	void getTarget() {
 		GameObject[] targets = GameObject.FindGameObjectsWithTag("Player");
-		GameObject tmp = targets [0];
+		GameObject tmp = targets.Length > 0 ? targets [0] : null;
 		for (int i = 0; i < targets.Length; i++) {
 			if(Vector3.Distance (tmp.transform.position, transform.position) > Vector3.Distance (targets[i].transform.position, transform.position)) {
 				tmp = targets [i];

@@ -41,6 +41,17 @@ public class JobTests
 		return enemy;
 	}
 
+	// Runs the commands with nothing written to the error stream, where the engine logs what a script threw.
+	static void RunWithoutErrors(params string[] commands)
+	{
+		var errors = new System.IO.StringWriter();
+		System.IO.TextWriter console = System.Console.Error;
+		System.Console.SetError(errors);
+		Run(commands);
+		System.Console.SetError(console);
+		Assert.Equal("", errors.ToString());
+	}
+
 	static void Aim(Vector3 at)
 	{
 		Vector3 d = (at - Player.transform.position) * Camera.pixelsPerUnit;
@@ -100,6 +111,7 @@ public class JobTests
 	public void Horizontal_walks_with_footsteps_and_Vertical_jumps_only_from_the_ground()
 	{
 		Build(24);
+		Player.GetComponent<BoxCollider2D>().size = new Vector2(0.9f, 0.9f);
 		Run("run 50");
 		Animator animator = Player.GetComponent<Animator>();
 		Rigidbody2D body = Player.GetComponent<Rigidbody2D>();
@@ -124,7 +136,10 @@ public class JobTests
 	{
 		Build(5);
 		Run("run 50");
+		Player.SetActive(false);
 		GameObject zombie = Wake(1, new Vector3(4, 1));
+		RunWithoutErrors("run 5");
+		Player.SetActive(true);
 		PlayerController player = Player.GetComponent<PlayerController>();
 		for (int i = 0; i < 100 && player.health == 100; i++)
 			Run("run 1");
@@ -137,7 +152,10 @@ public class JobTests
 	{
 		Build(6);
 		Run("run 50");
+		Player.SetActive(false);
 		Wake(0, new Vector3(5, 1));
+		RunWithoutErrors("run 5");
+		Player.SetActive(true);
 		Run("run 2");
 		GameObject[] shots = Live("EnemyProjectile");
 		Assert.Equal(3, shots.Length);
@@ -234,9 +252,13 @@ public class JobTests
 		Player.transform.position = home;
 		Run("run 2");
 		Assert.Contains("StoragePanel closed", State());
+		NetworkServer.Spawn(Object.Instantiate(Player, crates[1].position + new Vector3(0, 0.7f), Quaternion.identity));
+		Run("run 2");
+		Assert.Contains("StoragePanel closed", State());
 		Player.transform.position = crates[0].position + new Vector3(0, 0.7f);
 		Run("run 2", "click StoragePanel 0", "click StoragePanel 1");
 		Assert.Contains("inventory 0 1 -1 -1 -1 ", State());
+		crates[1].GetComponent<Storage>().deleteItem(4);
 		Assert.Contains("StoragePanel open - - Pistol - -", State());
 		Assert.Equal(new[] { -1, -1, 0, -1, -1 }, storage.items);
 		Assert.Equal(others, crates.Skip(1).Select(c => c.GetComponent<Storage>().items));
