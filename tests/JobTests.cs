@@ -269,12 +269,9 @@ public class JobTests
 	{
 		int[] items = { 0, -1, 127, 128, 70000 };
 		var writer = new NetworkWriter();
-		var other = new NetworkWriter();
 		var empty = new NetworkWriter();
 		Unity.GeneratedNetworkCode._WriteArrayInt32_None(writer, items);
-		Unity.GeneratedNetworkCode.w(other, items);
 		Unity.GeneratedNetworkCode._WriteArrayInt32_None(empty, null);
-		Assert.Equal(writer.ToArray(), other.ToArray());
 		Assert.Equal(items, Unity.GeneratedNetworkCode._ReadArrayInt32_None(new NetworkReader(writer.ToArray())));
 		Assert.Empty(Unity.GeneratedNetworkCode._ReadArrayInt32_None(new NetworkReader(empty.ToArray())));
 	}

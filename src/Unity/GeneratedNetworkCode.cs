@@ -33,20 +33,5 @@ namespace Unity
 				writer.WritePackedUInt32((UInt32)value[i]);
 			}
 		}
-
-		public static void w(NetworkWriter writer, int[] value)
-		{
-			if (value == null)
-			{
-				writer.Write((UInt16)0);
-				return;
-			}
-			UInt16 num = (ushort)value.Length;
-			writer.Write(num);
-			for (UInt16 i = 0; i < value.Length; i++)
-			{
-				writer.WritePackedUInt32((UInt32)value[(int)i]);
-			}
-		}
 	}
 }
